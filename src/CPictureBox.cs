@@ -17,8 +17,8 @@ namespace Wheel
 
         Form1 form1;
 
-        Rectangle dest;
-        Rectangle src;
+        public Rectangle dest;
+        public Rectangle src;
 
         bool withImage = false;
         Image img = null;
