@@ -13,7 +13,7 @@ namespace Wheel
 		private SolidBrush m_brushFrame;
 		private Pen m_penFrame;
 		private Point[] m_arrowPoints = new Point[3];
-		private class Const { public static Size DropArrowSize; }
+		private class Const { public static Size DropArrowSize = new Size(7, 4); }
 		public string name;
 		public string propName { get { return name; } }
 
@@ -64,6 +64,24 @@ namespace Wheel
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			base.OnMouseDown(e);
+			if (e.Button == MouseButtons.Left && ContextMenu != null)
+				ContextMenu.Show(this, new Point(0, Height));
+		}
+
+		protected override void OnContextMenuChanged(EventArgs e)
+		{
+			base.OnContextMenuChanged(e);
+			// Each item's own Click picks it, whatever order the menu reports its click and close in.
+			if (ContextMenu != null)
+				foreach (MenuItem item in ContextMenu.MenuItems)
+					item.Click += Item_Click;
+		}
+
+		private void Item_Click(object sender, EventArgs e)
+		{
+			MyText = ((MenuItem)sender).Text;
+			if (CloseUp != null)
+				CloseUp(this, EventArgs.Empty);
 		}
 
 		private void CreateMemoryBitmap()
