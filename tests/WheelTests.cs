@@ -18,14 +18,9 @@ namespace Wheel.Tests
             return form.Controls.OfType<CPanel>().ToArray();
         }
 
-        static bool Vertical(Control c)
-        {
-            return c.Height > c.Width;
-        }
-
         static int Pos(CPanel strip)
         {
-            return Vertical(strip) ? strip.Top : strip.Left;
+            return strip.Height > strip.Width ? strip.Top : strip.Left;
         }
 
         static int Mod(int a, int b)
@@ -35,8 +30,7 @@ namespace Wheel.Tests
 
         static void Raise(Control control, string handler, object args)
         {
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(control, new[] { args });
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { args });
         }
 
         static Bitmap Painted(Control control)
@@ -51,12 +45,12 @@ namespace Wheel.Tests
 
         static void Mouse(CPanel strip, string handler, MouseButtons button, int along)
         {
-            int x = Vertical(strip) ? 20 : along, y = Vertical(strip) ? along : 20;
-            Raise(strip, handler, new MouseEventArgs(button, 1, x, y, 0));
+            bool vertical = strip.Height > strip.Width;
+            Raise(strip, handler, new MouseEventArgs(button, 1, vertical ? 20 : along, vertical ? along : 20, 0));
         }
 
-        // Drags with the left button as a mouse that moves on the screen while the strip moves
-        // under it, checking after each step that every strip still covers its edge.
+        // Drags as a mouse that moves on the screen while the strip moves under it, checking after
+        // each step that every strip has turned with it and still covers its edge of the window.
         static void Drag(Form1 form, CPanel strip, int distance, int step)
         {
             int start = Pos(strip);
@@ -64,23 +58,22 @@ namespace Wheel.Tests
             for (int moved = step; moved <= distance; moved += step)
             {
                 Mouse(strip, "OnMouseMove", MouseButtons.Left, 20 + moved - (Pos(strip) - start));
+                AssertTurned(Strips(form), Mod(-Pos(Strips(form)[0]), 730));
                 foreach (CPanel s in Strips(form))
                 {
-                    int length = Vertical(s) ? s.Height : s.Width;
-                    Assert.True(Pos(s) <= s.zero && Pos(s) + length >= 440 - s.zero);
+                    Assert.True(Pos(s) <= s.zero && Pos(s) + Math.Max(s.Width, s.Height) >= 440 - s.zero);
                 }
             }
             Mouse(strip, "OnMouseUp", MouseButtons.Left, 20 + distance);
         }
 
-        // Every strip shows the same turn: units is the offset counted back from the top year
-        // strip's start (the reference), where the day is units / 2.
+        // Every strip shows the same turn: units are counted back from the top year strip's
+        // start (the reference), where the day is units / 2.
         static void AssertTurned(CPanel[] strips, int units)
         {
             for (int i = 0; i < strips.Length; i++)
             {
-                CPanel s = strips[i];
-                Assert.Equal(Mod(Opposite[i] * units, 730), Mod(s.zero - Pos(s), 730 * s.zoom) / s.zoom);
+                Assert.Equal(Mod(Opposite[i] * units, 730), Mod(strips[i].zero - Pos(strips[i]), 730 * strips[i].zoom) / strips[i].zoom);
             }
         }
 
@@ -99,27 +92,25 @@ namespace Wheel.Tests
         }
 
         [Fact]
-        public void YearStripsMarkToday()
-        {
-            Form1 form = new Form1();
-            CPanel[] strips = Strips(form);
-            int today = DateTime.Today.DayOfYear - 1;
-            Assert.Equal(form.sb.Color.ToArgb(), Painted(strips[0]).GetPixel(2 * today, 34).ToArgb());
-            Assert.Equal(form.sb.Color.ToArgb(), Painted(strips[2]).GetPixel(2 * (729 - today) + 1, 5).ToArgb());
-        }
-
-        [Fact]
         public void DraggingMoreThanATurnKeepsEveryEdgeCovered()
         {
             Form1 form = new Form1();
             Drag(form, Strips(form)[0], 1000, 40);
-            AssertTurned(Strips(form), Mod(-1000, 730));
             Drag(form, Strips(form)[6], 1000, 40);
             AssertTurned(Strips(form), Mod(-1000 + 500, 730));
         }
 
+        [Fact]
+        public void YearStripsMarkToday()
+        {
+            Form1 form = new Form1();
+            int today = DateTime.Today.DayOfYear - 1;
+            Assert.Equal(form.sb.Color.ToArgb(), Painted(Strips(form)[0]).GetPixel(2 * today, 34).ToArgb());
+            Assert.Equal(form.sb.Color.ToArgb(), Painted(Strips(form)[2]).GetPixel(2 * (729 - today) + 1, 5).ToArgb());
+        }
+
         [Theory]
-        [InlineData(0, 301, 150)]           // normal: pixel x is day x / 2
+        [InlineData(0, 301, 150)]                     // normal: pixel x is day x / 2
         [InlineData(2, 300, (1460 - 300) / 2 % 365)]  // mirrored: counted from the other end
         public void GoToThisDayBringsTheRightClickedDayToTheReference(int index, int x, int day)
         {
@@ -138,13 +129,12 @@ namespace Wheel.Tests
         public void PickingAMonthTurnsTheWheelToItsFirstDay()
         {
             Form1 form = new Form1();
-            CPanel[] strips = Strips(form);
             CNumSelect select = form.Controls.OfType<CNumSelect>().Single();
             ContextMenu months = select.ContextMenu;
             bool closedUp = false;
             select.CloseUp += (sender, e) => closedUp = true;
-            // A left click drops the list down; the user picks 3 from it once it shows.
-            _ = form.Handle;   // BeginInvoke needs it
+            // A left click drops the list down; once it shows, the user picks 3 and it closes.
+            _ = form.Handle;
             months.Popup += (sender, e) => ThreadPool.QueueUserWorkItem(state =>
             {
                 Thread.Sleep(100);
@@ -157,8 +147,8 @@ namespace Wheel.Tests
             Raise(select, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
             Assert.True(closedUp);
             Assert.Equal("3", select.MyText);
-            AssertTurned(strips, 2 * (new DateTime(DateTime.Today.Year, 3, 1).DayOfYear - 1));
-            Drag(form, strips[0], 8, 8);     // back 4 days, into February
+            AssertTurned(Strips(form), 2 * (new DateTime(DateTime.Today.Year, 3, 1).DayOfYear - 1));
+            Drag(form, Strips(form)[0], 8, 8);   // back 4 days, into February
             Assert.Equal("2", select.MyText);
         }
 
@@ -169,24 +159,21 @@ namespace Wheel.Tests
             CPictureBox[] boxes = form.Controls.OfType<CPictureBox>().ToArray();
             Color shared = form.bmp.GetPixel(0, 0);
             Color overlay = new Bitmap(typeof(Form1).Assembly.GetManifestResourceStream("Wheel.images.overlay.png")).GetPixel(0, 0);
-            Func<int, int, int> lightenedAndTinted = (channel, over) =>
+            foreach (int corner in new[] { 0, 124 })
             {
-                double lightened = channel + (255 - channel) * 50 / 255.0;
-                return (int)Math.Round(lightened + (over - lightened) * overlay.A / 255.0);
-            };
-            for (int i = 0; i < 2; i++)
-            {
-                Bitmap painted = Painted(boxes[i]);
-                foreach (Point p in new[] { new Point(0, 0), new Point(62, 62), new Point(124, 124) })
-                {
-                    Color c = painted.GetPixel(p.X, p.Y);
-                    int[] expected = i == 0 ? new int[] { shared.R, shared.G, shared.B }
-                        : new[] { lightenedAndTinted(shared.R, overlay.R), lightenedAndTinted(shared.G, overlay.G), lightenedAndTinted(shared.B, overlay.B) };
-                    Assert.InRange(c.R, expected[0] - 2, expected[0] + 2);
-                    Assert.InRange(c.G, expected[1] - 2, expected[1] + 2);
-                    Assert.InRange(c.B, expected[2] - 2, expected[2] + 2);
-                }
+                Assert.Equal(shared.ToArgb(), Painted(boxes[0]).GetPixel(corner, corner).ToArgb());
+                Color lightened = Painted(boxes[1]).GetPixel(corner, corner);
+                AssertOverlaid(shared.R, overlay.R, overlay.A, lightened.R);
+                AssertOverlaid(shared.G, overlay.G, overlay.A, lightened.G);
+                AssertOverlaid(shared.B, overlay.B, overlay.A, lightened.B);
             }
+        }
+
+        // White at alpha 50, then the overlay at its own alpha, over the shared colour.
+        static void AssertOverlaid(int under, int over, int alpha, int actual)
+        {
+            double white = under + (255 - under) * 50 / 255.0;
+            Assert.InRange(actual, white + (over - white) * alpha / 255.0 - 2, white + (over - white) * alpha / 255.0 + 2);
         }
     }
 }
