@@ -91,6 +91,10 @@ namespace Wheel
 			{
 				// The arrow points depend only on the size, so they are recomputed together with
 				// the bitmap.
+				if (m_graphics != null)
+					m_graphics.Dispose();
+				if (m_bmp != null)
+					m_bmp.Dispose();
 				m_bmp = new Bitmap(Width, Height);
 				m_graphics = Graphics.FromImage(m_bmp);
 				// Re-calculate drop down arrow points.
@@ -112,7 +116,11 @@ namespace Wheel
 			// Only the text brush follows a property, so it alone is rebuilt when ForeColor
 			// changes.
 			if (m_brushFore == null || m_brushFore.Color != ForeColor)
+			{
+				if (m_brushFore != null)
+					m_brushFore.Dispose();
 				m_brushFore = new SolidBrush(ForeColor);
+			}
 			if (m_brushDisabled == null)
 				m_brushDisabled = new SolidBrush(SystemColors.GrayText);
 		}

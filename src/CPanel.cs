@@ -117,6 +117,7 @@ namespace Wheel
             {
                 g.DrawImage(img, img.Width, 0, new Rectangle(0, 0, 584, img.Height), GraphicsUnit.Pixel);
             }
+            g.Dispose();
             img.Dispose();
         }
 
