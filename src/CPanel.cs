@@ -14,7 +14,7 @@ namespace Wheel
         private Bitmap bmp;
         private bool year;
         private bool vertical;
-        private int ex;
+        private int pressPosition;
         public int zero;
         public int zoom;
         private Form1 form1;
@@ -136,11 +136,11 @@ namespace Wheel
             // The start point is taken for every button, but a right click never starts a drag.
             if (vertical)
             {
-                ex = e.Y;
+                pressPosition = e.Y;
             }
             else
             {
-                ex = e.X;
+                pressPosition = e.X;
             }
             // Right button? Don't drag
             if (e.Button == MouseButtons.Right) return;
@@ -163,14 +163,14 @@ namespace Wheel
             int delta;
             if (vertical)
             {
-                delta = e.Y - ex;
+                delta = e.Y - pressPosition;
                 // % keeps the sign of the dividend, so this snaps toward zero: with grid 8, 13
                 // becomes 8 and -13 becomes -8.
                 delta -= (delta % grid);
             }
             else
             {
-                delta = e.X - ex;
+                delta = e.X - pressPosition;
                 delta -= (delta % grid);
             }
             if(delta != 0)
@@ -182,21 +182,21 @@ namespace Wheel
 
         public void MoveTo(int offset)
         {
-            // diff is kept within (-800, 0] by at most one shift of 730 per call; delta and ex
-            // move by the same period so later drags and CalcOffset stay consistent. Delta 0 and
-            // offset 10 give diff -720 and delta 730.
+            // diff is kept within (-800, 0] by at most one shift of 730 per call; delta and
+            // pressPosition move by the same period so later drags and CalcOffset stay consistent.
+            // Delta 0 and offset 10 give diff -720 and delta 730.
             int diff = (opposite * offset - delta);
             if (diff > 0)
             {
                 diff -= 730;
                 delta += 730;
-                ex += 730 * zoom;
+                pressPosition += 730 * zoom;
             }
             if (diff < -800)
             {
                 diff += 730;
                 delta -= 730;
-                ex -= 730 * zoom;
+                pressPosition -= 730 * zoom;
             }
             if (vertical)
             {
@@ -212,12 +212,12 @@ namespace Wheel
         {
             if (opposite == 1)
             {
-                // Rounds ex/zoom to an even number: zoom 2 and ex 301 give 150, and Math.Round
-                // takes halves to the even neighbour. Mirrored strips report 1460 minus that, here
-                // 1310.
-                return (int)(Math.Round(ex / (double)zoom / 2) * 2);
+                // Rounds pressPosition/zoom to an even number: zoom 2 and pressPosition 301 give 150,
+                // and Math.Round takes halves to the even neighbour. Mirrored strips report 1460
+                // minus that, here 1310.
+                return (int)(Math.Round(pressPosition / (double)zoom / 2) * 2);
             }
-            return 1460 - (int)(Math.Round(ex / (double)zoom / 2) * 2);
+            return 1460 - (int)(Math.Round(pressPosition / (double)zoom / 2) * 2);
         }
 
         public void JumpTo(int offset)
