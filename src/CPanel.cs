@@ -86,22 +86,22 @@ namespace Wheel
                 {
                     if (opposite == -1)
                     {
-                        gimg.FillRectangle(form1.sb, 28, t * 2, 12, 3);
+                        gimg.FillRectangle(form1.todayBrush, 28, t * 2, 12, 3);
                     }
                     else
                     {
-                        gimg.FillRectangle(form1.sb, 0, t * 2 - 1, 12, 3);
+                        gimg.FillRectangle(form1.todayBrush, 0, t * 2 - 1, 12, 3);
                     }
                 }
                 else
                 {
                     if (opposite == -1)
                     {
-                        gimg.FillRectangle(form1.sb, t * 2, 0, 3, 12);
+                        gimg.FillRectangle(form1.todayBrush, t * 2, 0, 3, 12);
                     }
                     else
                     {
-                        gimg.FillRectangle(form1.sb, t * 2 - 1, 28, 3, 12);
+                        gimg.FillRectangle(form1.todayBrush, t * 2 - 1, 28, 3, 12);
                     }
                 }
                 gimg.Dispose();

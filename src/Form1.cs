@@ -13,7 +13,7 @@ namespace Wheel
     {
         public ContextMenu cntxtMenu = new ContextMenu();
         public int today = DateTime.Today.DayOfYear - 1;
-        public SolidBrush sb = new SolidBrush(Color.Red);
+        public SolidBrush todayBrush = new SolidBrush(Color.Red);
         public CPanel pushedPanel;
         public bool ignoreJump;
         public Bitmap bmp = new Bitmap(Resource("picture.png"));

@@ -105,8 +105,8 @@ namespace Wheel.Tests
         {
             Form1 form = new Form1();
             int today = DateTime.Today.DayOfYear - 1;
-            Assert.Equal(form.sb.Color.ToArgb(), Painted(Strips(form)[0]).GetPixel(2 * today, 34).ToArgb());
-            Assert.Equal(form.sb.Color.ToArgb(), Painted(Strips(form)[2]).GetPixel(2 * (729 - today) + 1, 5).ToArgb());
+            Assert.Equal(form.todayBrush.Color.ToArgb(), Painted(Strips(form)[0]).GetPixel(2 * today, 34).ToArgb());
+            Assert.Equal(form.todayBrush.Color.ToArgb(), Painted(Strips(form)[2]).GetPixel(2 * (729 - today) + 1, 5).ToArgb());
         }
 
         [Theory]
